@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+using Handlers = PeldeLix.Tools.Methods.Handlers;
+
+/// <summary>
+/// One mushroom layout: the positions and the height of its tallest mushroom.
+/// </summary>
+[Serializable]
+public class Pattern
+{
+    public Vector3[]
+        pattern;
+
+    public float
+        maxChampiHauteur;
+}

@@ -1,0 +1,9 @@
+namespace PeldeLix.Module.Rating
+{
+    public class NativeReviewRequest
+    {
+        public static void RequestReview()
+        {
+        }
+    }
+}
