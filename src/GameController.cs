@@ -556,7 +556,7 @@ public class GameController : MonoBehaviour
                         this.LaunchGameOver();
                         return;
                     }
-                    AnalyticsCenter.PrintAds( AnalyticsCenter.ADS_TYPE.Video_Reward, "Continue",
+                    AnalyticsCenter.PrintAds( AnalyticsCenter.ADS_TYPE.Rewarded, "Continue",
                         new Dictionary<string, object>
                         {
                             {

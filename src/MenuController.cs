@@ -1,6 +1,6 @@
 using PeldeLix.Module;
 using PeldeLix.Module.AdsCenter;
-using PeldeLix.Module.IAP;
+using PeldeLix.Module.IAPModule;
 using PeldeLix.Module.Invoke;
 using PeldeLix.Tools.Unity;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Handlers = PeldeLix.Tools.Methods.Handlers;
 
 /// <summary>
 /// One mushroom layout: the positions and the height of its tallest mushroom.

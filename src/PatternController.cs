@@ -1,12 +1,5 @@
 using UnityEngine;
 
-[System.Serializable]
-public struct SizeMushroomFloor
-{
-	public float distance;
-	public Vector3 scaleMushroomMin, scaleMushroomMax;
-}
-
 /// <summary>
 /// Two mushroom patterns leapfrog each other. Crossing this trigger moves the pattern just left
 /// behind ahead of the other one and gives it a new layout.

@@ -115,7 +115,7 @@ public class ShopSave : SaveModule
         // Standard skins start at 0; other unlock types start from the skin's Value.
         int value = 0;
 
-        if (skin.unlock_type != SkinType.STANDARD)
+        if (skin.unlock_type != Skin.UNLOCK_TYPE.FREE)
         {
             value = skin.Value;
         }

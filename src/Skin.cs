@@ -6,6 +6,8 @@ using UnityEngine;
 /// </summary>
 public class Skin : ScriptableObject
 {
+    public enum UNLOCK_TYPE { FREE, COINS, PREMIUM, CHALLENGE, ADS }
+
     [SerializeField] private int ID;
     [SerializeField] private new string Name;
     public int type = 1;

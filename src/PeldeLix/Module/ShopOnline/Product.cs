@@ -42,9 +42,7 @@ namespace PeldeLix.Module.ShopOnline {
 			PriceCoins = json["price_coins"].AsInt;
 			PriceApp = json["price_app"].AsInt;
 			Category = json["category"].AsObject;
-			// Read from "quatity" but written by ToJSON as "quantity", so a product rebuilt from
-			// its own JSON gets the value under the other key.
-			Quantity = json["quatity"].AsInt;
+			Quantity = json["quantity"].AsInt;
 			Activated = json["activated"].AsBool;
 
 			// ShopAsset.Init needs product_id inside the assets object to find its "<id>_android"

@@ -66,7 +66,7 @@ namespace PeldeLix.Module.ShopOnline {
 			// records the current version so the clear happens once per version.
 			if (oldVersion == null || !string.Equals (version, oldVersion)) {
 				Caching.ClearCache ();
-				DataCache.CacheValue (version, "AssetVersion");
+				DataCache.CacheValue (version, "AssetVersion", -1, TIME_UNIT.Milliseconds);
 			}
 			yield return null;
 

@@ -1,0 +1,8 @@
+namespace PeldeLix.API.NET
+{
+    public enum ERROR_STATUS
+    {
+        NETWORK_ERROR,
+        UNKNOWN_ERROR
+    }
+}

@@ -1,0 +1,9 @@
+namespace PeldeLix.API.NET
+{
+    public enum PELDELIX_RANKTYPE
+    {
+        GLOBAL,
+        FRIENDS,
+        MIXED
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace PeldeLix.Module.AnalyticsModule
+{
+    public interface IAnalyticsProvider
+    {
+        bool IsReady { get; }
+
+        void Init();
+
+        void SendEvent(string key, Dictionary<string, object> parameters = null);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PeldeLix.Module.PatternSpawner
+{
+    public enum LAW_TYPE
+    {
+        FIRST_LAW
+    }
+}
