@@ -241,7 +241,7 @@ namespace StandIn.Server
             string name = Str(players, s.Player) ?? "Player-" + s.Player.Substring(0, Math.Min(6, s.Player.Length));
             return new JsonObject
             {
-                ["user_id"] = s.Player, ["username"] = name, ["best_score"] = s.Best,
+                ["user_id"] = s.Player, ["username"] = name, ["best_score"] = s.Best, ["rank"] = index + 1,
                 ["page_index"] = index.ToString(CultureInfo.InvariantCulture)
             };
         }

@@ -120,7 +120,7 @@ namespace PeldeLix.Module.AnalyticsModule
                 {
                     if (groupKey == "config_" + groupIndex)
                     {
-                        config = res[groupKey].AsObject;
+                        config = res[groupKey]?.AsObject;
                         break;
                     }
                 }

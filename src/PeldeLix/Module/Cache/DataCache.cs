@@ -254,7 +254,7 @@ namespace PeldeLix.Module.Cache {
 
             if (lists.ContainsKey(key))
             {
-                list = lists[key] as List<T>;
+                list = lists[key].ConvertAll(obj => (T)obj);
             }
 
             if (list != null)

@@ -38,10 +38,8 @@ namespace PeldeLix.Module.PatternSpawner {
             foreach (ProbabiltyDefinition pd in Probabilities) sumWeights += pd.Weight;
 
 
-            // The max is exclusive for ints, so draws are 0..sum; a draw of 0 always picks the
-            // first entry, giving it one extra chance, e.g. weights 1 and 1 give 2 of 3 to the
-            // first.
-            int randomWeightWanted = UnityEngine.Random.Range(0, sumWeights + 1);
+            // The max is exclusive for ints, so draws are 1..sum and each entry gets its weight.
+            int randomWeightWanted = UnityEngine.Random.Range(1, sumWeights + 1);
 
 
             foreach (ProbabiltyDefinition pd in Probabilities) {

@@ -20,8 +20,8 @@ namespace PeldeLix.Module.Rating
         {
             numberToCall = numberOfCalls;
 
-            InitWithCache();
             DataCache.Initialize();
+            InitWithCache();
         }
 
         public static IPromise<MESSAGE_STATE> ShowRatePopUp(string title, string message)

@@ -9,8 +9,8 @@ namespace PeldeLix.Tools.Unity
 {
     /// <summary>
     /// Runs work on the main thread from anywhere. The executor lives on its own DontDestroyOnLoad
-    /// object, made on first use (and made again if it was destroyed); the thread that first made it
-    /// is taken as the main thread.
+    /// object, made on first use (and made again if it was destroyed); the thread its Update runs on
+    /// is the main thread.
     /// </summary>
     public class MainThreadExecutor : MonoBehaviour
     {
@@ -54,12 +54,12 @@ namespace PeldeLix.Tools.Unity
         public static void executeInUpdate(Action action)
         {
             actions.Enqueue(action);
-            // Another thread only queues: the executor is made on the main thread.
+            // Once the executor exists, another thread only queues.
             if (OnMainThread)
                 _ = Instance;
         }
 
-        static bool OnMainThread => mainThread == null || Thread.CurrentThread == mainThread;
+        static bool OnMainThread => instance == null || Thread.CurrentThread == mainThread;
 
         public static void StartSequence(Sequence seq, int numberOfRepeat, float initialDelay, float repeateRate)
         {
@@ -68,6 +68,7 @@ namespace PeldeLix.Tools.Unity
 
         void Update()
         {
+            mainThread = Thread.CurrentThread;
             // Only what was queued before this Update runs now; actions queued meanwhile wait for
             // the next one.
             for (int count = actions.Count; count > 0 && actions.TryDequeue(out Action action); count--)
