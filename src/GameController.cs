@@ -295,6 +295,10 @@ public class GameController : MonoBehaviour
         this.scoreManager = PlayerSaves.Instance.GetModule<ScoreManager>( "score" );
         this.shopSave = PlayerSaves.Instance.GetModule<ShopSave>( "shop" );
         this.iapModule = PlayerSaves.Instance.GetModule<IAPSave>( "iap" );
+        // A first launch saves the default until the remote test answers; later launches show the
+        // saved setting.
+        if ( DataCache.GetBool( "First_Launch" , true , false ) ) this.scoreManager.Vibrate = _vibrate;
+        else _vibrate = this.scoreManager.Vibrate;
         this.SetVibrate( _vibrate , true );
 
         // The flag is cleared straight away, so the vibration test runs on the first launch only.
