@@ -146,7 +146,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
         // Calls the named method (public or not, with the value or no argument) on every enabled
         // MonoBehaviour of this object, if the object is active.

@@ -76,8 +76,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
     }
 
@@ -153,8 +151,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Send(pair.A, "OnCollisionEnter2D", new Collision2D { collider = pair.B, otherCollider = pair.A });
-                    Send(pair.B, "OnCollisionEnter2D", new Collision2D { collider = pair.A, otherCollider = pair.B });
+                    Send(pair.A, "OnCollisionEnter2D", new Collision2D { collider = pair.B });
+                    Send(pair.B, "OnCollisionEnter2D", new Collision2D { collider = pair.A });
                 }
             }
             foreach (var pair in previous)

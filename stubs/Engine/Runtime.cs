@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         // Inside FixedUpdate (and the physics step after it) deltaTime is the fixed step, as in Unity.
         public static float deltaTime => Loop.inFixed ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime => 1f / 60;
         public static float time => (float)now;
         public static float realtimeSinceStartup => (float)realNow;
         public static int frameCount { get; internal set; }
@@ -200,12 +199,6 @@ namespace UnityEngine
         }
 
         internal static void Report(Exception e) => Console.Error.WriteLine("Exception: " + e);
-
-        internal static void Broadcast(string name, object arg)
-        {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-                if (mb.onEnabled && !mb.destroyed) Call(mb, name, arg);
-        }
 
         static void RunStarts()
         {

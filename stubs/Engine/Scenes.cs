@@ -20,9 +20,6 @@ namespace UnityEngine.SceneManagement
             }
         }
         public string name => Info?.name;
-        public int buildIndex => Info?.index ?? -1;
-        public bool isLoaded => Info != null;
-        public bool IsValid() => Info != null;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -58,8 +55,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void Register(int index, string name, Action build) =>
             registered.Add(new Registered { index = index, name = name, build = build });
-
-        public static Scene GetActiveScene() => new Scene(activeHandle);
 
         public static Scene GetSceneByName(string name)
         {

@@ -47,7 +47,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Launch_RestoresTheSaves_AppliesTheRemoteTests_AndThePatchSendsTheBestScoreOnce()
+        public void LaunchRestoresTheSavesAppliesTheRemoteTestsAndThePatchSendsTheBestScoreOnce()
         {
             string data = Returning();
             string remote = Remote("{\"ONBOARDING-PATTERN_GROUP\": 0, \"ONBOARDING-PATTERN_0\": {\"pattern\": 0}, "
@@ -70,7 +70,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Run_DivesBouncesAndScores_ThroughTiersCoinsPatternsAndWorlds()
+        public void RunDivesBouncesAndScoresThroughTiersCoinsPatternsAndWorlds()
         {
             string o = FirstRunOutput.Value;
 
@@ -87,7 +87,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GameOver_OffersAContinue_ThenSavesSendsTheBestShowsAnAdAndReturnsToTheMenu()
+        public void GameOverOffersAContinueThenSavesSendsTheBestShowsAnAdAndReturnsToTheMenu()
         {
             string data = NewData();
             string o = Run(data, ToTheFall + "wait 1.2\nclick NoThanks\nwait 0.1\nwait 1\nclick Play\nwait 6\nwait 6", "--remote", AdsEveryGame);
@@ -107,7 +107,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PauseAndResume_TheSettingsPanel_AndTheVibrationToggleKeptAcrossLaunches()
+        public void PauseAndResumeTheSettingsPanelAndTheVibrationToggleKeptAcrossLaunches()
         {
             string data = NewData();
             string remote = Remote("{\"VIBRATION_GROUP\": 0, \"VIBRATION_0\": {\"enabled\": false}}");
@@ -129,7 +129,7 @@ namespace Game.Tests
         static string Ball(string print) => Regex.Match(print, @"ball \(.*?\)").Value;
 
         [Fact]
-        public void DailyGift_CountsDown_GivesCoins_AndWaitsLongerEachTime_KeptAcrossLaunches()
+        public void DailyGiftCountsDownGivesCoinsAndWaitsLongerEachTimeKeptAcrossLaunches()
         {
             string data = NewData();
             string o = Run(data, "click Gift\ntap\nwait 1\nwait 1");
@@ -153,7 +153,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SkinShop_SelectsBuysUnlocksByAdsAnswersPremiumUnpaid_AndShowsTheAvailableBadge()
+        public void SkinShopSelectsBuysUnlocksByAdsAnswersPremiumUnpaidAndShowsTheAvailableBadge()
         {
             string data = NewData();
             Run(data, "click Gift\ntap\nwait 1");
@@ -174,7 +174,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SlowMotionTutorial_HoldsTheBallForANewPlayerUntilTheTap()
+        public void SlowMotionTutorialHoldsTheBallForANewPlayerUntilTheTap()
         {
             string o = Run(NewData(), "click Play\nwait 0.6\nwait 0.5\ntap\nwait 0.1");
 
@@ -189,7 +189,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ScoreTiers_ALandingScoresOneOrThreeWhenPerfect_TimesTheTierOfTheDive()
+        public void ScoreTiersALandingScoresOneOrThreeWhenPerfectTimesTheTierOfTheDive()
         {
             foreach (Match landing in Regex.Matches(FirstRunOutput.Value, @"ComboMessage: (\S+) \| Combo: \+(\d+)"))
             {
@@ -201,7 +201,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RewardedContinue_IsOfferedOnceAGame()
+        public void RewardedContinueIsOfferedOnceAGame()
         {
             string o = Run(NewData(), ToTheFall + "click Continue\nwait 0.5\ntap\nwait 0.6\nwait 6");
 
@@ -217,7 +217,7 @@ namespace Game.Tests
         [Theory]
         [InlineData(99, "Coins: 99", "[Skin-Lava] | Picture <ball-lava> | Price: 100 | Lock")]
         [InlineData(100, "Coins: 0", "[Skin-Lava] | Picture <ball-lava> | Price: 100 | Selected")]
-        public void CoinSkin_IsBoughtOnlyWhenTheSavedCoinsCoverItsPrice(int coins, string shownCoins, string shownSkin)
+        public void CoinSkinIsBoughtOnlyWhenTheSavedCoinsCoverItsPrice(int coins, string shownCoins, string shownSkin)
         {
             string data = Returning(coins);
             JsonObject prefs = Prefs(data);
