@@ -39,20 +39,13 @@ namespace Game.Tests
             return data;
         }
 
-        static void FreshBackEnd()
-        {
-            TestBackEnd.Use();
-            TestBackEnd.Stop();
-            TestBackEnd.Restart();
-        }
-
         [Fact]
         public void LaunchRestoresTheSavesAppliesTheRemoteTestsAndThePatchSendsTheBestScoreOnce()
         {
             string data = Returning();
             string remote = Remote("{\"ONBOARDING-PATTERN_GROUP\": 0, \"ONBOARDING-PATTERN_0\": {\"pattern\": 0}, "
                 + "\"ADS-BALANCING_GROUP\": 1, \"ADS-BALANCING_1\": {\"min_time\": 5, \"max_time\": 9, \"min_game\": 2, \"first_ads_enabled\": false}}");
-            FreshBackEnd();
+            TestBackEnd.Fresh();
 
             string o = Run(data, "click Settings\nclick Shop\nclick Play", "--remote", remote);
 
@@ -64,7 +57,7 @@ namespace Game.Tests
             Assert.Contains("next Start (0.00, -2.00)", o);
             Assert.Equal(42, BestOnBackEnd(Player));
 
-            FreshBackEnd();
+            TestBackEnd.Fresh();
             Run(data, "wait 1");
             Assert.Null(BestOnBackEnd(Player));
         }

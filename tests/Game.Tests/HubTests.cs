@@ -37,14 +37,6 @@ namespace Game.Tests
 
         static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
-        /// <summary>A new back end, so the promotions start again from the first app of its data.</summary>
-        static void FreshBackEnd()
-        {
-            TestBackEnd.Use();
-            TestBackEnd.Stop();
-            TestBackEnd.Restart();
-        }
-
         [Fact]
         public void HubOpensInTheSystemLanguageThenFillsTheOtherApps()
         {
@@ -84,7 +76,7 @@ namespace Game.Tests
         [Fact]
         public void AppLineAndFeatureOpenTheirStoreLink()
         {
-            FreshBackEnd();
+            TestBackEnd.Fresh();
             // The first line and the first feature are Sky Hopper: its branch link before android and ios.
             string first = Play(OpenHub + "\nclick AppLine(Clone)\nclick HubFeature");
             Assert.Equal(2, Count(first, SkyHopperBranch));
@@ -98,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void MenuPromotionsShowAndOpenTheAppOrHideWhenTheBackEndIsDown()
         {
-            FreshBackEnd();
+            TestBackEnd.Fresh();
             string output = Play("wait 1\nclick CrossPromoBanner\nclick CrossPromoPopUp");
             string menu = After(output, "wait 1");
             Assert.Contains("[CrossPromoBanner] <320x50>", menu);

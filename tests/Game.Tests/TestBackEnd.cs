@@ -35,6 +35,14 @@ namespace Game.Tests
             Host.UseStreamingAssets(AssetsDir);
         }
 
+        /// <summary>A new back end in place of the running one: its promotions start again from the first app.</summary>
+        public static void Fresh()
+        {
+            Use();
+            Stop();
+            Restart();
+        }
+
         /// <summary>Stops the back end, so requests meet a closed port until Restart.</summary>
         public static void Stop() => server.Dispose();
 
