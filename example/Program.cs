@@ -33,8 +33,7 @@ public static class Program
         Version version = typeof(GameController).Assembly.GetName().Version;
         Host.SetVersion(version.Major + "." + version.Minor + "." + version.Build, "com.peldelix.mushroomdive");
         Host.RegisterScene(0, "Game", GameScene.Build);
-        Type hub = typeof(Program).Assembly.GetType("HubScene");
-        if (hub != null) Host.RegisterScene(1, "PeldeLixHub-Landscape", () => hub.GetMethod("Build").Invoke(null, null));
+        Host.RegisterScene(1, "PeldeLixHub-Landscape", HubScene.Build);
         DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
 
         SceneManager.LoadScene(0);

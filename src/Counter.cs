@@ -87,7 +87,7 @@ public class Counter : MonoBehaviour
             text += ((int) ms / 3600).ToString() + ":";
             ms -= ((int) (ms / 3600)) * 3600;
             text += ((int) ms / 60).ToString("00") + ":";
-            text += (ms % 60).ToString("00");
+            text += ((int) ms % 60).ToString("00");
 
             rewardTimer.text = text;
         }

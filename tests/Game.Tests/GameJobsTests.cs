@@ -130,11 +130,11 @@ namespace Game.Tests
             Assert.Contains("[Gift] | GiftTimer: READY!", o);
             Assert.Contains("Chest (Open) | CoinsExplosion | CoinsWon: +110", o);
             Assert.Contains("Coins: 110", Last(o));
-            Assert.Contains("[Gift] (off) | GiftTimer: 00:29:", Last(o));
+            Assert.Matches(@"\[Gift\] \(off\) \| GiftTimer: 00:29:[0-5]\d", Last(o));
 
             string again = Run(data, "");
             Assert.Contains("Coins: 110", again);
-            Assert.Contains("[Gift] (off) | GiftTimer: 00:29:", again);
+            Assert.Matches(@"\[Gift\] \(off\) \| GiftTimer: 00:29:[0-5]\d", again);
 
             JsonObject prefs = Prefs(data);
             prefs["LastReward"] = "0";   // as if the wait were over
@@ -142,7 +142,7 @@ namespace Game.Tests
             string later = Run(data, "click Gift\ntap\nwait 2");
             Assert.Contains("[Gift] | GiftTimer: READY!", later);
             Assert.Matches(@"Coins: 2\d\d", Last(later));
-            Assert.Contains("[Gift] (off) | GiftTimer: 01:59:", Last(later));
+            Assert.Matches(@"\[Gift\] \(off\) \| GiftTimer: 01:59:[0-5]\d", Last(later));
         }
 
         [Fact]

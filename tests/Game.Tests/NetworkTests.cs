@@ -11,9 +11,11 @@ using PeldeLix.Module.CrossPromotion;
 using PeldeLix.Module.Rank;
 using PeldeLix.Module.ShopOnline;
 using PeldeLix.Tools.Unity;
+using RSG;
 using StandIn.Engine;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -47,6 +49,27 @@ namespace Game.Tests
             AssertPositions(next.RankList);
             Assert.Null(first.MyRank);
             Assert.Equal(first.RankList.Concat(next.RankList).Select(r => r.userId), cached.RankList.Select(r => r.userId));
+        }
+
+        // The SDK makes its main-thread executor when the call starts, before any answer can queue to it.
+        [Fact]
+        public void RankBoardRestoredFromDiskIsSavedBackWholeAcrossLaunches()
+        {
+            IPromise<RankResponse> fetching = Ranks.GetRanks();
+            Assert.Single(Object.FindObjectsOfType<MainThreadExecutor>());
+            RankResponse first = Wait.For(fetching);
+            Relaunch();
+            Wait.For(Ranks.GetRanks(-1, first.LastPageIndex));
+            Relaunch();
+            RankResponse cached = Wait.For(Ranks.GetRanks());
+
+            Assert.Equal(first.RankList.Select(r => r.userId), cached.RankList.Take(10).Select(r => r.userId));
+        }
+
+        static void Relaunch()
+        {
+            SdkTests.Relaunch();
+            SdkTests.FreshStatics(typeof(Ranks), "_dict");
         }
 
         [Fact]

@@ -14,7 +14,6 @@ using PeldeLix.Module.Notification;
 using PeldeLix.Module.Rating;
 using PeldeLix.Module.SaveModule;
 using PeldeLix.Module.ShopLocal;
-using PeldeLix.Tools.Unity;
 using RSG;
 using StandIn.Engine;
 using UnityEngine;
@@ -27,12 +26,10 @@ namespace Game.Tests
 {
     public class SdkTests
     {
-        // A fresh launch on empty saves, the SDK's main-thread executor up as in a running game
-        // (from another thread it is only queued to, never made).
+        // A fresh launch on empty saves.
         internal static void Launch()
         {
             Host.Reset();
-            MainThreadExecutor.executeInUpdate(() => { });
             Host.UsePlayerPrefs(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
             DataCache.Initialize();
             DataCache.ClearLists();

@@ -31,6 +31,7 @@ namespace PeldeLix.API
         private static IPromise<T> Download<T>(string url, Func<byte[], T> build)
         {
             Promise<T> promise = new Promise<T>();
+            MainThreadExecutor.Prepare();
             Task.Run(() => Request.Client.GetByteArrayAsync(url)).ContinueWith(task =>
                 MainThreadExecutor.executeInUpdate(() =>
                 {

@@ -1,5 +1,6 @@
 using RSG;
 using PeldeLix.API.NET;
+using PeldeLix.Tools.Unity;
 using UnityEngine;
 
 namespace PeldeLix.API
@@ -36,6 +37,7 @@ namespace PeldeLix.API
 
         public IPromise<bool> Init()
         {
+            MainThreadExecutor.Prepare();
             lock (sync)
             {
                 if (Settings == null)

@@ -38,12 +38,12 @@ namespace PeldeLix.Module.Rank {
 		}
 
 		/// <summary>
-		/// Only set by the JSONObject constructor; for other constructors and after
-		/// Init(JSONObject), ToJSON returns null or the earlier object.
+		/// The object the rank was built or restored from; null for a rank made from values.
 		/// </summary>
 		private JSONObject json;
 
 		public void Init(JSONObject json) {
+			this.json = json;
 			Init (json ["user_id"].AsString, json ["username"].AsString, json ["best_score"].AsInt, json ["rank"].AsInt, json ["page_index"].AsString);
 		}
 

@@ -38,6 +38,15 @@ namespace PeldeLix.Tools.Unity
         }
 
         /// <summary>
+        /// Makes the executor on the calling thread, the main thread. The SDK calls it when it starts
+        /// work whose answer comes on another thread, so that thread finds the executor and only queues.
+        /// </summary>
+        public static void Prepare()
+        {
+            _ = Instance;
+        }
+
+        /// <summary>
         /// Starts at once on the main thread; from another thread it starts in the next Update.
         /// </summary>
         public static void executeCoroutine(IEnumerator coroutine)
