@@ -380,24 +380,23 @@ namespace StandIn.Server
             JsonObject groups = new JsonObject();
             foreach (JsonObject category in categories)
             {
-                JsonArray list = new JsonArray();
-                foreach (JsonNode p in category["products"].AsArray())
-                    if (keep(category, p.AsObject()))
-                        list.Add(ProductJson(category, p.AsObject(), player));
+                JsonArray list = Products(category, player, keep);
                 if (list.Count > 0)
                     groups[Str(category, "id")] = list;
             }
             return groups;
         }
 
-        private JsonObject InCategory(string player, JsonObject sent, Func<JsonObject, JsonObject, bool> keep)
+        private JsonObject InCategory(string player, JsonObject sent, Func<JsonObject, JsonObject, bool> keep) =>
+            new JsonObject { ["product"] = Products(Category(sent), player, keep) };
+
+        private JsonArray Products(JsonObject category, string player, Func<JsonObject, JsonObject, bool> keep)
         {
-            JsonObject category = Category(sent);
             JsonArray list = new JsonArray();
             foreach (JsonNode p in category["products"].AsArray())
                 if (keep(category, p.AsObject()))
                     list.Add(ProductJson(category, p.AsObject(), player));
-            return new JsonObject { ["product"] = list };
+            return list;
         }
 
         private JsonObject ProductJson(JsonObject category, JsonObject product, string player)

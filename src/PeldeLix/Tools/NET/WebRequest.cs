@@ -11,11 +11,7 @@ namespace PeldeLix.Tools.NET
         /// </summary>
         public static IPromise<JSONNode> PostRequest(string route)
         {
-            Promise<JSONNode> promise = new Promise<JSONNode>();
-            Request.Post(route)
-                .Then(response => promise.Resolve(response.JSON))
-                .Catch(error => promise.Reject(error));
-            return promise;
+            return Request.Post(route).Then(response => (JSONNode)response.JSON);
         }
     }
 }
