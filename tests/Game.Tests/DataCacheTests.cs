@@ -1,4 +1,3 @@
-using System.IO;
 using PeldeLix.Libs.JSON;
 using PeldeLix.Module.Cache;
 using StandIn.Engine;
@@ -11,10 +10,7 @@ namespace Game.Tests
     {
         public DataCacheTests()
         {
-            Host.UsePlayerPrefs(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
-            Host.Reset();
-            DataCache.Initialize();
-            DataCache.ClearLists();
+            SdkTests.Launch();
         }
 
         // Writes to PlayerPrefs in the next frame, then forgets the copy kept in memory.

@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -99,16 +96,9 @@ namespace Game.Tests
             Assert.Equal(2, Count(output, SkyHopperBranch));
             Assert.Equal(2, Count(output, "[analytics] CLICK_ON_POPUP_CROSSPROMO"));
 
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int closed = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string down = Directory.CreateTempSubdirectory("assets-down").FullName;
-            File.Copy(Path.Combine(TestBackEnd.AssetsDir, "Translation.json"), Path.Combine(down, "Translation.json"));
-            File.WriteAllText(Path.Combine(down, "PeldeLix.json"), File.ReadAllText(Path.Combine(TestBackEnd.AssetsDir, "PeldeLix.json"))
-                .Replace(TestBackEnd.Url, "http://127.0.0.1:" + closed));
-
-            output = Play(OpenHub, "en_US.UTF-8", "--assets", down);
+            TestBackEnd.Stop();
+            try { output = Play(OpenHub); }
+            finally { TestBackEnd.Restart(); }
             menu = After(output, "wait 1");
             Assert.DoesNotContain("CrossPromo", menu);
             Assert.DoesNotContain("PromoPanel", menu);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using PeldeLix.API;
 using PeldeLix.API.NET;
@@ -24,11 +23,8 @@ namespace Game.Tests
         // A fresh player (new PlayerPrefs file) and no cached lists or boards from earlier tests.
         public NetworkTests()
         {
-            Host.Reset();
-            Host.UsePlayerPrefs(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            SdkTests.Launch();
             TestBackEnd.Use();
-            DataCache.Initialize();
-            DataCache.ClearLists();
             Ranks.ClearCache();
         }
 
