@@ -17,34 +17,16 @@ namespace UnityEngine
             this.height = height;
         }
 
-        // Reads the size from PNG (IHDR) or JPEG (SOF) bytes; pixels are not decoded.
+        // Reads the size from PNG bytes (IHDR); pixels are not decoded.
         public bool LoadImage(byte[] data)
         {
-            if (data == null) return false;
-            if (data.Length >= 24 && data[0] == 0x89 && Encoding.ASCII.GetString(data, 1, 3) == "PNG"
-                && Encoding.ASCII.GetString(data, 12, 4) == "IHDR")
-                return SetSize(BigEndian(data, 16, 4), BigEndian(data, 20, 4));
-            if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8) return false;
-            for (int i = 2; i + 4 <= data.Length;)
-            {
-                if (data[i] != 0xFF) return false;
-                byte marker = data[i + 1];
-                if (marker == 0xFF) { i++; continue; }
-                if (marker == 0x01 || marker >= 0xD0 && marker <= 0xD9) { i += 2; continue; }
-                bool frame = marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC;
-                if (frame && i + 9 <= data.Length)
-                    return SetSize(BigEndian(data, i + 7, 2), BigEndian(data, i + 5, 2));
-                i += 2 + BigEndian(data, i + 2, 2);
-            }
-            return false;
+            if (data == null || data.Length < 24 || data[0] != 0x89 || Encoding.ASCII.GetString(data, 1, 3) != "PNG"
+                || Encoding.ASCII.GetString(data, 12, 4) != "IHDR")
+                return false;
+            return SetSize(BigEndian(data, 16), BigEndian(data, 20));
         }
 
-        static int BigEndian(byte[] data, int at, int count)
-        {
-            int value = 0;
-            for (int i = 0; i < count; i++) value = value << 8 | data[at + i];
-            return value;
-        }
+        static int BigEndian(byte[] data, int at) => data[at] << 24 | data[at + 1] << 16 | data[at + 2] << 8 | data[at + 3];
 
         bool SetSize(int w, int h)
         {
@@ -110,7 +92,7 @@ namespace UnityEngine
             if (loaded.TryGetValue(key, out Object asset)) return asset;
             byte[] data = entries[key];
             string extension = Path.GetExtension(key);
-            if (extension == ".png" || extension == ".jpg" || extension == ".jpeg")
+            if (extension == ".png")
             {
                 var texture = new Texture2D(2, 2);
                 texture.LoadImage(data);
