@@ -125,11 +125,9 @@ namespace Game.Tests
         public void RemoteSettingsFeedLiveOpsAndAbTestGroups()
         {
             Launch();
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "{\"sdk_int\": 7, \"sdk_float\": 1.5, \"sdk_on\": true, \"sdk_text\": \"hi\", \"sdk_json\": {\"a\": 2},"
+            Host.UseRemoteSettings(ExampleRun.Remote("{\"sdk_int\": 7, \"sdk_float\": 1.5, \"sdk_on\": true, \"sdk_text\": \"hi\", \"sdk_json\": {\"a\": 2},"
                 + " \"sdk_ab_0\": {\"v\": 0}, \"sdk_ab_1\": {\"v\": 1}, \"sdk_ab_2\": {\"v\": 2},"
-                + " \"sdk_fixed_GROUP\": 1, \"sdk_fixed_0\": {\"v\": 0}, \"sdk_fixed_1\": {\"v\": 1}, \"sdk_lost_GROUP\": 1}");
-            Host.UseRemoteSettings(file);
+                + " \"sdk_fixed_GROUP\": 1, \"sdk_fixed_0\": {\"v\": 0}, \"sdk_fixed_1\": {\"v\": 1}, \"sdk_lost_GROUP\": 1}"));
             FreshStatics(typeof(LiveOpsHandler), "Initialized", "IsInitilizing", "provider");
             bool read = false;
             IPromise<int> first = LiveOpsHandler.GetInt("sdk_int", 0).Then(v => { read = true; return v; });
