@@ -27,10 +27,10 @@ public class Counter : MonoBehaviour
 
     private void Start()
     {
-        // LastReward is stored as a DateTime tick string and TimerState as an index. Both persist
-        // across sessions.
+        // LastReward is stored as a DateTime tick string and TimerState as an index, read no further
+        // than the last wait. Both persist across sessions.
         string lastReward_str = PlayerPrefs.GetString("LastReward");
-        timerState = PlayerPrefs.GetInt("TimerState");
+        timerState = Math.Min(PlayerPrefs.GetInt("TimerState"), msToWaitByState.Length - 1);
         if (lastReward_str != null)
         {
             ulong.TryParse(lastReward_str, out lastReward);

@@ -751,8 +751,11 @@ public class GameController : MonoBehaviour
         else
         {
             // HAPTIQUE PERFECT
-            iOSHapticFeedback.Instance.Trigger(
-                iOSHapticFeedback.iOSFeedbackType.ImpactLight );
+            if ( this._vibrate )
+            {
+                iOSHapticFeedback.Instance.Trigger(
+                    iOSHapticFeedback.iOSFeedbackType.ImpactLight );
+            }
             this._nbPerfect++;
             scoreVal = 3;
 

@@ -143,6 +143,11 @@ namespace Game.Tests
             Assert.Contains("[Gift] | GiftTimer: READY!", later);
             Assert.Matches(@"Coins: 2\d\d", Last(later));
             Assert.Matches(@"\[Gift\] \(off\) \| GiftTimer: 01:59:[0-5]\d", Last(later));
+
+            prefs = Prefs(data);
+            prefs["TimerState"] = 5;   // saved by a build with more waits: the last one stands
+            WritePrefs(data, prefs);
+            Assert.Matches(@"\[Gift\] \(off\) \| GiftTimer: 01:59:[0-5]\d", Run(data, ""));
         }
 
         [Fact]
