@@ -13,7 +13,7 @@ namespace UnityEngine
         English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic,
         Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese,
         Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish,
-        Ukrainian, Vietnamese, Unknown
+        Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
     }
 
     public static class Application
@@ -41,7 +41,7 @@ namespace UnityEngine
             { "af", SystemLanguage.Afrikaans }, { "ar", SystemLanguage.Arabic },
             { "eu", SystemLanguage.Basque }, { "be", SystemLanguage.Belarusian },
             { "bg", SystemLanguage.Bulgarian }, { "ca", SystemLanguage.Catalan },
-            { "zh", SystemLanguage.Chinese }, { "cs", SystemLanguage.Czech }, { "da", SystemLanguage.Danish },
+            { "cs", SystemLanguage.Czech }, { "da", SystemLanguage.Danish },
             { "nl", SystemLanguage.Dutch }, { "en", SystemLanguage.English }, { "et", SystemLanguage.Estonian },
             { "fo", SystemLanguage.Faroese }, { "fi", SystemLanguage.Finnish }, { "fr", SystemLanguage.French },
             { "de", SystemLanguage.German }, { "el", SystemLanguage.Greek }, { "he", SystemLanguage.Hebrew },
@@ -60,10 +60,15 @@ namespace UnityEngine
             { "vi", SystemLanguage.Vietnamese }
         };
 
+        /// <summary>Chinese comes as simplified or traditional, as mobile devices report it.</summary>
         public static SystemLanguage systemLanguage
         {
             get
             {
+                CultureInfo culture = CultureInfo.CurrentUICulture;
+                if (culture.TwoLetterISOLanguageName == "zh")
+                    return culture.Name.Contains("Hant") || culture.Name.EndsWith("TW") || culture.Name.EndsWith("HK") || culture.Name.EndsWith("MO")
+                        ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
                 return languages.TryGetValue(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, out SystemLanguage l)
                     ? l : SystemLanguage.Unknown;
             }

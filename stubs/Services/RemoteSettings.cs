@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         public delegate void UpdatedEventHandler();
 
-        /// <summary>Raised once, on the first frame after the first handler subscribes.</summary>
+        /// <summary>Raised on the first frame after the first handler subscribes, and after each ForceUpdate.</summary>
         public static event UpdatedEventHandler Updated;
 
         private static readonly object gate = new object();
@@ -26,6 +26,12 @@ namespace UnityEngine
         {
             lock (gate) { values = null; raised = false; }
             Updated = null;
+        }
+
+        /// <summary>Reads the file again and raises Updated on the next frame.</summary>
+        public static void ForceUpdate()
+        {
+            lock (gate) { values = null; raised = false; }
         }
 
         internal static void OnFrame()

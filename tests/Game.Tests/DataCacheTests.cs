@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Threading;
 using PeldeLix.Libs.JSON;
 using PeldeLix.Module.Cache;
 using StandIn.Engine;
@@ -53,6 +55,36 @@ namespace Game.Tests
             PlayerPrefs.SetString("aged", stored.ToString());
 
             Assert.Equal(alive ? 7 : -1, DataCache.GetInt("aged"));
+        }
+
+        [Fact]
+        public void CopyInMemoryEndsWithItsLifetimeOrAReset()
+        {
+            DataCache.CacheValue(7, "short", 20, TIME_UNIT.Milliseconds);
+            DataCache.CacheValue(8, "reset", -1, TIME_UNIT.Days);
+            Host.Frames(1);
+            Thread.Sleep(50);
+
+            Assert.Equal(-1, DataCache.GetInt("short"));
+            Assert.Equal(-1, DataCache.GetInt("reset", -1, true));
+            Assert.Equal(-1, DataCache.GetInt("reset"));
+        }
+
+        [Fact]
+        public void RemoveAllClearsEveryKeyNotKeptOnLogoutAfterARelaunch()
+        {
+            SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");
+            DataCache.Initialize();
+            foreach (string key in new[] { "a", "a", "b", "c" })
+                DataCache.CacheValue(1, key, -1, TIME_UNIT.Days);
+            DataCache.CacheValue(5, "kept", -1, TIME_UNIT.Days, true);
+            Flush();
+            SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");   // a new process
+            DataCache.Initialize();
+            DataCache.RemoveAll();
+
+            Assert.Equal(new[] { -1, -1, -1, 5 }, new[] { "a", "b", "c", "kept" }.Select(k => DataCache.GetInt(k)));
+            Assert.Equal("[]", PlayerPrefs.GetString("key_for_keys"));
         }
     }
 }

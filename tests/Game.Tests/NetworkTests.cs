@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using PeldeLix.API;
 using PeldeLix.API.NET;
@@ -12,6 +13,7 @@ using PeldeLix.Module.ShopOnline;
 using PeldeLix.Tools.Unity;
 using RSG;
 using StandIn.Engine;
+using StandIn.Server;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -123,6 +125,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PromotionIsKeptOnceForOverlappingCallsAndAskedAgainWhenItCantBeShown()
+        {
+            SdkTests.FreshStatics(typeof(CrossPromotionManager), "promotions");
+            IPromise<CrossPromotionModel> first = CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.BANNER),
+                second = CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.BANNER);
+            Assert.NotNull(Wait.For(first));
+            Assert.NotNull(Wait.For(second));
+
+            string data = Directory.CreateTempSubdirectory("backend-data").FullName;
+            File.Copy(Path.Combine(BackEnd.DefaultDataDir, "products.json"), Path.Combine(data, "products.json"));
+            File.WriteAllText(Path.Combine(data, "apps.json"), File.ReadAllText(Path.Combine(BackEnd.DefaultDataDir, "apps.json")).Replace("\"links\"", "\"no_links\""));
+            TestBackEnd.Stop();
+            using (BackEnd noLinks = new BackEnd(TestBackEnd.Url + "/", data))
+            {
+                noLinks.Start();
+                Assert.NotNull(Wait.Error(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.POPUP), out _));
+            }
+            TestBackEnd.Restart();
+            Assert.NotNull(Wait.For(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.POPUP)).Links.GetURL());
+        }
+
+        [Fact]
         public void HubListsOtherAppsAndKeepsThisAppApartWithIcons()
         {
             List<CrossPromotionModel> others = Wait.For(GlobalAppManager.GetOtherApps());
@@ -182,13 +206,18 @@ namespace Game.Tests
         [Fact]
         public void ShopManagerLoadsProductsAndPreloadsEveryBundle()
         {
+            SdkTests.FreshStatics(typeof(ShopManager<Product>), "_instance");
+            SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");
             ShopManager<Product>.Init();
+            Host.Frames(2);
+            DataCache.Initialize();   // the shop waits for the data cache
             Wait.Until(() => ShopManager<Product>.Instance.isReady);
             AssetBundle[] bundles = Wait.For(ShopManager<Product>.Instance.PreloadAllAssetBundles()).ToArray();
 
             Assert.Equal(new[] { "balls", "trails" }, ShopManager<Product>.Instance.CategorizedProducts.Keys);
             Assert.Equal(4, bundles.Length);
             Assert.All(bundles, b => Assert.NotEmpty(b.GetAllAssetNames()));
+            Assert.Equal(Application.version, DataCache.GetString("AssetVersion"));
         }
 
         // ---- Server down ----

@@ -68,9 +68,7 @@ namespace Game.Tests
         {
             Launch();
             NewStoreSession();
-            FreshStatics(typeof(AnalyticsCenter), "Instance");
-            AnalyticsCenter.SendShowPage("Shop");   // the game's analytics are up before any purchase
-            Host.Frames(1);
+            FreshStatics(typeof(AnalyticsCenter), "Instance");   // the purchase is the launch's first analytics
             IAPProduct pass = new IAPProduct("sdk.pass", ProductType.Subscription);
             pass.SetSubscription("apple.pass", "google.pass");
             Product posted = null;
@@ -128,6 +126,8 @@ namespace Game.Tests
             Host.UseRemoteSettings(ExampleRun.Remote("{\"sdk_int\": 7, \"sdk_float\": 1.5, \"sdk_on\": true, \"sdk_text\": \"hi\", \"sdk_json\": {\"a\": 2},"
                 + " \"sdk_ab_0\": {\"v\": 0}, \"sdk_ab_1\": {\"v\": 1}, \"sdk_ab_2\": {\"v\": 2},"
                 + " \"sdk_fixed_GROUP\": 1, \"sdk_fixed_0\": {\"v\": 0}, \"sdk_fixed_1\": {\"v\": 1}, \"sdk_lost_GROUP\": 1}"));
+            RemoteSettings.Updated += delegate { };   // the session's first update comes before LiveOps listens
+            Host.Frames(1);
             FreshStatics(typeof(LiveOpsHandler), "Initialized", "IsInitilizing", "provider");
             bool read = false;
             IPromise<int> first = LiveOpsHandler.GetInt("sdk_int", 0).Then(v => { read = true; return v; });
@@ -158,6 +158,9 @@ namespace Game.Tests
             try
             {
                 CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
+                FreshStatics(typeof(LocalizedTranslate), "_instance");
+                Assert.ThrowsAny<Exception>(() => LocalizedTranslate.Init(null, "Missing.json"));
+                Assert.False(LocalizedTranslate.isInitialized());
                 LocalizedTranslate.Init(null, "Translation.json");
                 Text text = new GameObject("title").AddComponent<Text>();
                 text.gameObject.AddComponent<LocalizedTextBehaviour>().LocalizedKey = "HUB_TITLE";
@@ -166,14 +169,22 @@ namespace Game.Tests
                 counted.LocalizedKey = "{0} SDK";   // unknown: shown as itself, with the value
                 counted.usesValue = true;
                 counted.defaultValue = "1";
+                TextMesh earlyMesh = new GameObject("early").AddComponent<TextMesh>();
+                LocalizedTextBehaviour early = earlyMesh.gameObject.AddComponent<LocalizedTextBehaviour>();
+                early.LocalizedKey = "{0} SDK";
+                early.usesValue = true;
+                early.setValue(3);   // before its Start
                 Host.Frames(1);
                 Assert.Equal("Plus de jeux", text.text);
                 Assert.Equal("1 SDK", mesh.text);
                 counted.setValue(5);
                 Assert.Equal("5 SDK", mesh.text);
+                Assert.Equal("3 SDK", earlyMesh.text);
 
                 CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
                 Assert.Equal("More Games", LocalizedTranslate.GetLocalized("HUB_TITLE"));
+                CultureInfo.CurrentUICulture = new CultureInfo("zh-TW");
+                Assert.Equal("zh", LanguageConverter.GetSystemLanguageFormated());
             }
             finally { CultureInfo.CurrentUICulture = culture; }
         }

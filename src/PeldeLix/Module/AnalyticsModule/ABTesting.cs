@@ -139,7 +139,7 @@ namespace PeldeLix.Module.AnalyticsModule
                 {
                     prm.Reject(new Exception("No configuration founded for group " + groupIndex));
                 }
-            });
+            }).Catch(err => prm.Reject(err));
 
             return prm;
         }

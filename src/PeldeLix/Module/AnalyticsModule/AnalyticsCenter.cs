@@ -93,7 +93,10 @@ namespace PeldeLix.Module.AnalyticsModule
 
         public static void SendTransaction(string productId, string currencyCode, int quantity, double unitPrice, string transactionId = null, string receipt = null, string signature = null)
         {
-            Instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, null, receipt, signature);
+            if (Instance == null) {
+                Init();
+            }
+            Instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, transactionId, receipt, signature);
             
             var eventsParams = new Dictionary<string, object>()
             {

@@ -9,7 +9,7 @@ namespace PeldeLix.Module.AnalyticsModule
         public BaseTenjin TenjinInstance;
         public bool IsReady => true;
 
-        void Start() {
+        void Awake() {
             TenjinInstance = Tenjin.getInstance (API_KEY);
             TenjinInstance.Connect ();
         }

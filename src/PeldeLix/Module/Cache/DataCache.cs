@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PeldeLix.Libs.JSON;
 using PeldeLix.Tools.Unity;
 using UnityEngine;
@@ -13,6 +14,7 @@ namespace PeldeLix.Module.Cache {
         static JSONArray keysToRemove;
         static Dictionary<string, List<JSONBasedClass>> lists;
         static Dictionary<string, JSONArray> arrays;
+        static Dictionary<string, double> deadlines;
         public static bool IsInitiliazed;
         
 
@@ -26,15 +28,17 @@ namespace PeldeLix.Module.Cache {
             }
             lists = new Dictionary<string, List<JSONBasedClass>>();
             arrays = new Dictionary<string, JSONArray>();
+            deadlines = new Dictionary<string, double>();
             keysToRemove = new JSONArray();
+            IsInitiliazed = true;
             
-            var allJsonString = GetJSONArray(KEY_FOR_KEYS);
+            // The key list is saved as a plain array, not in the data/date/lifetime form.
+            var allJsonString = JSONNode.Parse(PlayerPrefs.GetString(KEY_FOR_KEYS))?.AsArray;
             if (allJsonString == null)
             {
                 return;
             }
             keysToRemove = allJsonString;
-            IsInitiliazed = true;
         }
         #endregion
 
@@ -252,7 +256,7 @@ namespace PeldeLix.Module.Cache {
                 Initialize();
             }
 
-            if (lists.ContainsKey(key))
+            if (lists.ContainsKey(key) && IsFreshInMemory(key, forceReset))
             {
                 list = lists[key].ConvertAll(obj => (T)obj);
             }
@@ -333,7 +337,8 @@ namespace PeldeLix.Module.Cache {
             cachedData.Add("data", list.ToString());
             cachedData.Add("date", timeStamp);
             cachedData.Add("lifetime", time * (long) timeUnit);
-            if (!keepOnLogout)
+            deadlines[key] = time * (long) timeUnit < 0 ? double.MaxValue : timeStamp + time * (long) timeUnit;
+            if (!keepOnLogout && !keysToRemove.Children.Any(k => k.AsString == key))
             {
                 keysToRemove.Add(key);   
             }
@@ -354,7 +359,7 @@ namespace PeldeLix.Module.Cache {
             {
                 return null;
             }
-            if (arrays.ContainsKey(key))
+            if (arrays.ContainsKey(key) && IsFreshInMemory(key, forceReset))
             {
                 return arrays[key];
             }
@@ -416,7 +421,8 @@ namespace PeldeLix.Module.Cache {
                 return;
             }
 
-            for (int i = 0; i < keysToRemove.Count; i++)
+            // From the end, since RemoveOne takes each removed key out of the list.
+            for (int i = keysToRemove.Count - 1; i >= 0; i--)
             {
                 try
                 {
@@ -468,6 +474,15 @@ namespace PeldeLix.Module.Cache {
             PlayerPrefs.Save();
         }
         
+        /// <summary>
+        /// A copy kept in memory lasts as long as the stored one, and a reset passes it by.
+        /// </summary>
+        static bool IsFreshInMemory(string key, bool forceReset)
+        {
+            double deadline;
+            return !forceReset && deadlines.TryGetValue(key, out deadline) && GetTimeStamp() < deadline;
+        }
+
         public static double GetTimeStamp() {   
             return Math.Truncate((DateTime.UtcNow - Jan1st1970).TotalMilliseconds);
         }

@@ -27,11 +27,13 @@ namespace PeldeLix.Module.CrossPromotion
                 Image.sprite = sprite;
                 // Each successful display adds one more listener.
                 Button.onClick.AddListener(OnClickAds);
+                IsLoading = false;
 
                 ResizeElement(GetComponent<RectTransform>());
             }).CatchInMainThread(err =>
             {
                 Debug.LogError(err);
+                IsLoading = false;
             });
         }
     }

@@ -64,10 +64,11 @@ namespace PeldeLix.Module.CrossPromotion
 				CrossPromotionModel model = new CrossPromotionModel(isVideo, adsType);
 				JSONObject promoData = response.Data["application"].AsObject;
 
-				model.Init(promoData);
-				// Two overlapping first calls for the same type both reach here, and the second
-				// Add throws on the duplicate key.
-				promotions.Add(adsType, model);
+				// A promotion that can't be shown is rejected and not kept, so a later call asks again.
+				if (!model.InitWithCheck(promoData))
+					throw new PeldeLixError(ERROR_STATUS.UNKNOWN_ERROR, "Promotion can't be displayed.");
+				// Two overlapping first calls for the same type both reach here; the later answer is kept.
+				promotions[adsType] = model;
 
 				return model;
 			});

@@ -40,11 +40,13 @@ namespace PeldeLix.Module.CrossPromotion
 				Image.sprite = sprite;
 				// The panel is shown only together with the image, so it never appears empty.
 				Button.onClick.AddListener(OnClickAds);
+				IsLoading = false;
 
 				ResizeElement(GetComponent<RectTransform>());
 			}).CatchInMainThread(err =>
 			{
 				Debug.LogError(err);
+				IsLoading = false;
 			});
 		}
 	}

@@ -31,8 +31,8 @@ namespace PeldeLix.Module.CrossPromotion
 		}
 
 		/// <summary>
-		/// Only this subclass clears IsLoading on success; it keeps the sprite's aspect instead of
-		/// resizing the element.
+		/// Keeps the sprite's aspect instead of resizing the element; a failed download hides the
+		/// feature field.
 		/// </summary>
 		protected override void DisplayAds(CrossPromotionModel promotion)
 		{
@@ -46,6 +46,11 @@ namespace PeldeLix.Module.CrossPromotion
                 IsLoading = false;
 
 				Button.onClick.AddListener(OnClickAds);
+			}).CatchInMainThread(err =>
+			{
+				Debug.LogError(err);
+				FailedPromotion();
+				IsLoading = false;
 			});
 		}
 	}

@@ -90,6 +90,8 @@ namespace PeldeLix.Module.Language{
 				{ SystemLanguage.Bulgarian, "bg" },
 				{ SystemLanguage.Catalan, "ca" },
 				{ SystemLanguage.Chinese, "zh" },
+				{ SystemLanguage.ChineseSimplified, "zh" },
+				{ SystemLanguage.ChineseTraditional, "zh" },
 				{ SystemLanguage.Czech, "cs" },
 				{ SystemLanguage.Danish, "da" },
 				{ SystemLanguage.Dutch, "nl" },

@@ -73,17 +73,17 @@ namespace PeldeLix.Module.Language{
 					this.GetComponent<MeshRenderer>().sortingLayerName = textMeshSortingLayer;
 				}
 			}
-			// Setting val also triggers the first UpdateText.
-			val = defaultValue;
+			// Setting val also triggers the first UpdateText; a value set before Start is kept.
+			val = _val == string.Empty ? defaultValue : _val;
 
 		}
 		/// <summary>
 		/// Updates the text.
 		/// </summary>
 		public void UpdateText(){
-			// Does nothing until LocalizedTranslate.Init has run; the text is not refreshed
-			// automatically afterwards.
-			if(!LocalizedTranslate.isInitialized()){
+			// Does nothing until LocalizedTranslate.Init and Start have run; the text is not
+			// refreshed automatically afterwards.
+			if(!LocalizedTranslate.isInitialized() || (text == null && textMesh == null)){
 				return;
 			}
 			if(isText){

@@ -35,10 +35,14 @@ namespace PeldeLix.Module.Language {
             translates = new Dictionary<string, WordTranslation>();
 
             // LoadBack is always called with null here, so it is rejected at once and the local
-            // file is loaded instead.
+            // file is loaded instead; a file that can't be loaded fails the constructor, and Init.
+            Exception failed = null;
             LoadBack(null).Catch((Exception err) => {
                 LoadLocalFile(path);
-            });
+            }).Catch((Exception err) => failed = err);
+            if (failed != null) {
+                throw failed;
+            }
         }
 
         /// <summary>

@@ -163,7 +163,8 @@ namespace PeldeLix.Module.LiveOps
 
         /// <summary>
         /// Only the first Updated event resolves the promise; the handler stays subscribed and
-        /// ignores later ones.
+        /// ignores later ones. An update is asked for, since the session's first one may have come
+        /// before this subscribed.
         /// </summary>
         public override IPromise<bool> Init()
         {
@@ -174,6 +175,7 @@ namespace PeldeLix.Module.LiveOps
                     promise.Resolve(true);
                 }
             };
+            UnityEngine.RemoteSettings.ForceUpdate();
             return promise;
         }
 

@@ -195,13 +195,13 @@ namespace PeldeLix.Module.SaveModule
 		private void Init(JSONObject json)
 		{
 			// Only keys that match a registered module are applied; each such module is reset
-			// first, then given the whole JSON object, not just its own entry.
+			// first, then given its own entry, as ToJSON writes it.
 			foreach (string key in json.Keys)
 			{
 				if (modules.ContainsKey(key))
 				{
 					modules[key].Reset();
-					modules[key].Init(json);
+					modules[key].Init(json[key].AsObject);
 				}
 			}
 

@@ -56,8 +56,8 @@ namespace PeldeLix.Module.ShopOnline {
 		}
 
 		private IEnumerator TestActualVersion() {
-			// Waits in 10 ms steps; the loop ends as soon as either cache reports ready.
-			while (!Caching.ready && !DataCache.IsInitiliazed)
+			// Waits in 10 ms steps until both caches report ready.
+			while (!Caching.ready || !DataCache.IsInitiliazed)
 				yield return new WaitForSeconds (0.01f);
 
 			string version = UnityEngine.Application.version;
