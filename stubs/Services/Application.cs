@@ -69,7 +69,7 @@ namespace UnityEngine
                 if (culture.TwoLetterISOLanguageName == "zh")
                     return culture.Name.Contains("Hant") || culture.Name.EndsWith("TW") || culture.Name.EndsWith("HK") || culture.Name.EndsWith("MO")
                         ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
-                return languages.TryGetValue(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, out SystemLanguage l)
+                return languages.TryGetValue(culture.TwoLetterISOLanguageName, out SystemLanguage l)
                     ? l : SystemLanguage.Unknown;
             }
         }

@@ -15,6 +15,9 @@ namespace Game.Tests
             SdkTests.Launch();
         }
 
+        // Forgets what the data cache holds in memory, as a new process would.
+        internal static void NewProcess() => SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");
+
         // Writes to PlayerPrefs in the next frame, then forgets the copy kept in memory.
         private static void Flush()
         {
@@ -73,13 +76,13 @@ namespace Game.Tests
         [Fact]
         public void RemoveAllClearsEveryKeyNotKeptOnLogoutAfterARelaunch()
         {
-            SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");
+            NewProcess();
             DataCache.Initialize();
             foreach (string key in new[] { "a", "a", "b", "c" })
                 DataCache.CacheValue(1, key, -1, TIME_UNIT.Days);
             DataCache.CacheValue(5, "kept", -1, TIME_UNIT.Days, true);
             Flush();
-            SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");   // a new process
+            NewProcess();
             DataCache.Initialize();
             DataCache.RemoveAll();
 

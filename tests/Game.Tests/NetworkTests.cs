@@ -207,7 +207,7 @@ namespace Game.Tests
         public void ShopManagerLoadsProductsAndPreloadsEveryBundle()
         {
             SdkTests.FreshStatics(typeof(ShopManager<Product>), "_instance");
-            SdkTests.FreshStatics(typeof(DataCache), "keysToRemove", "lists", "arrays", "IsInitiliazed");
+            DataCacheTests.NewProcess();
             ShopManager<Product>.Init();
             Host.Frames(2);
             DataCache.Initialize();   // the shop waits for the data cache

@@ -334,10 +334,11 @@ namespace PeldeLix.Module.Cache {
 
             JSONObject cachedData = new JSONObject();
             double timeStamp = GetTimeStamp();
+            long lifetime = time * (long) timeUnit;
             cachedData.Add("data", list.ToString());
             cachedData.Add("date", timeStamp);
-            cachedData.Add("lifetime", time * (long) timeUnit);
-            deadlines[key] = time * (long) timeUnit < 0 ? double.MaxValue : timeStamp + time * (long) timeUnit;
+            cachedData.Add("lifetime", lifetime);
+            deadlines[key] = lifetime < 0 ? double.MaxValue : timeStamp + lifetime;
             if (!keepOnLogout && !keysToRemove.Children.Any(k => k.AsString == key))
             {
                 keysToRemove.Add(key);   
