@@ -414,14 +414,12 @@ public class GameController : MonoBehaviour
     #region GameController
     public void Init()
     {
-        var eventName = "START_GAME";
-        var eventParams = new Dictionary<string, object>
+        AnalyticsCenter.SendEvent( "START_GAME", new Dictionary<string, object>
         {
             {
                 "SKIN", ShopController.Instance.CurrentElementName
             }
-        };
-        AnalyticsCenter.SendEvent( eventName, eventParams );
+        } );
 
         this.BannerNewSkin.SetActive( false );
 

@@ -45,7 +45,7 @@ public class ScoreManager : SaveModule
 
     public override JSONObject ToJSON()
     {
-        JSONObject j = new JSONObject
+        return new JSONObject
         {
             { "vibrate", _vibrate },
             { "firstTime", _firstTime },
@@ -55,7 +55,6 @@ public class ScoreManager : SaveModule
             { "nbWorldDiscover", _nbWorldDiscover },
             { "nbPerfect", _nbPerfect }
         };
-        return j;
     }
 
     /// <summary>

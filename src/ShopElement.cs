@@ -22,8 +22,7 @@ public class ShopElement : MonoBehaviour
         {
             // Drops the first three characters of the particle prefab's name, so the name must be
             // at least three characters long or Substring throws.
-            string prefabName = skin.prefabParticleSystems.name.Substring(3);
-            return prefabName;
+            return skin.prefabParticleSystems.name.Substring(3);
         }
     }
 

@@ -233,14 +233,12 @@ public class ShopSave : SaveModule
 
         public JSONObject ToJSON()
         {
-            JSONObject out_json = new JSONObject()
+            return new JSONObject()
             {
                 {"unlock", _unlock},
                 {"id", _id },
                 {"value", _value }
             };
-
-            return out_json;
         }
     }
 }
