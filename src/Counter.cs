@@ -78,16 +78,16 @@ public class Counter : MonoBehaviour
             // Ticks are 100 ns, so dividing by 10000 gives ms: 10,000,000 ticks is 1000 ms.
             ulong dif = (now - lastReward) / 10000;
 
-            // From here ms holds seconds. For example, 3725 s formats as "01:02:05".
-            float ms = (msToWaitByState[timerState] - dif) / 1000.0f;
+            // For example, 3725 s formats as "01:02:05".
+            float seconds = (msToWaitByState[timerState] - dif) / 1000.0f;
 
             string text = string.Empty;
-            if (((int) ms / 3600) < 10)
+            if (((int) seconds / 3600) < 10)
                 text += "0";
-            text += ((int) ms / 3600).ToString() + ":";
-            ms -= ((int) (ms / 3600)) * 3600;
-            text += ((int) ms / 60).ToString("00") + ":";
-            text += ((int) ms % 60).ToString("00");
+            text += ((int) seconds / 3600).ToString() + ":";
+            seconds -= ((int) (seconds / 3600)) * 3600;
+            text += ((int) seconds / 60).ToString("00") + ":";
+            text += ((int) seconds % 60).ToString("00");
 
             rewardTimer.text = text;
         }
@@ -127,9 +127,9 @@ public class Counter : MonoBehaviour
         ulong now = (ulong) System.DateTime.Now.Ticks;
         ulong dif = (now - lastReward) / 10000;
 
-        float ms = (msToWaitByState[timerState] - dif) / 1000.0f;
+        float seconds = (msToWaitByState[timerState] - dif) / 1000.0f;
 
-        if (ms < 0)
+        if (seconds < 0)
         {
             rewardTimer.text = textWhenReady;
             return true;

@@ -615,12 +615,12 @@ public class GameController : MonoBehaviour
     {
         // The x axis is used as the progress measure here. The dead line marks runs that went past
         // 250.
-        var height = this.playerController.transform.position.x;
+        var distance = this.playerController.transform.position.x;
 
-        if ( height > 250 )
+        if ( distance > 250 )
         {
             this.DeadLine.SetActive( true );
-            this.DeadLine.transform.position = Vector3.right * height;
+            this.DeadLine.transform.position = Vector3.right * distance;
         }
 
         playerController.StopParticle();

@@ -120,8 +120,8 @@ public class PatternController : MonoBehaviour
         Pattern choosePattern = patterns[Random.Range(0, patterns.Length)];
         Vector3 scaleCoins = Vector3.one;
 
-        // This holds the player's x position; sizeFloors distances are compared against it.
-        float currentForce = playerController.transform.position.x;
+        // sizeFloors distances are compared against the player's x position.
+        float playerDistance = playerController.transform.position.x;
 
         if (testMode)
         {
@@ -133,7 +133,7 @@ public class PatternController : MonoBehaviour
         // skips an entry once the scale is already below that entry's minimum.
         foreach (var sizeMush in sizeFloors)
         {
-            if (currentForce > sizeMush.distance && currentScale.x >= sizeMush.scaleMushroomMin.x)
+            if (playerDistance > sizeMush.distance && currentScale.x >= sizeMush.scaleMushroomMin.x)
             {
                 // The two-argument constructor fixes y at 1 and z at 0.
                 currentScale = new Vector3(Random.Range(sizeMush.scaleMushroomMin.x, sizeMush.scaleMushroomMax.x), 1);
@@ -205,7 +205,7 @@ public class PatternController : MonoBehaviour
         coinsManager2.Repop();
         coinsManager3.Repop();
 
-        // Line 126 compares against currentScale, so the next run must start from initScale.
+        // MovePattern compares against currentScale, so the next run must start from initScale.
         currentScale = initScale;
     }
 
