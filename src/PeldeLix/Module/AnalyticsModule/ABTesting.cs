@@ -48,13 +48,13 @@ namespace PeldeLix.Module.AnalyticsModule
 
         void JSONBasedClass.Init(JSONObject json)
         {
-            JSONObject ABValues = json["ABValues"].AsObject;
+            JSONObject savedValues = json["ABValues"].AsObject;
             ABvalues = new Dictionary<string, int>();
-            if (ABValues != null)
+            if (savedValues != null)
             {
-                foreach (string page in ABValues.Keys)
+                foreach (string testKey in savedValues.Keys)
                 {
-                    ABvalues.Add(page, ABValues[page].AsInt);
+                    ABvalues.Add(testKey, savedValues[testKey].AsInt);
                 }
             }
         }

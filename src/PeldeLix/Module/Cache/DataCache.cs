@@ -33,12 +33,12 @@ namespace PeldeLix.Module.Cache {
             IsInitiliazed = true;
             
             // The key list is saved as a plain array, not in the data/date/lifetime form.
-            var allJsonString = JSONNode.Parse(PlayerPrefs.GetString(KEY_FOR_KEYS))?.AsArray;
-            if (allJsonString == null)
+            var savedKeys = JSONNode.Parse(PlayerPrefs.GetString(KEY_FOR_KEYS))?.AsArray;
+            if (savedKeys == null)
             {
                 return;
             }
-            keysToRemove = allJsonString;
+            keysToRemove = savedKeys;
         }
         #endregion
 
@@ -127,9 +127,9 @@ namespace PeldeLix.Module.Cache {
         {
             JSONObject dicoJSON = new JSONObject();
             
-            foreach (var value in dictionary.Keys)
+            foreach (var keyStr in dictionary.Keys)
             {
-                dicoJSON.Add(value, dictionary[value].ToJSON());
+                dicoJSON.Add(keyStr, dictionary[keyStr].ToJSON());
             }
             
             CacheJSONObject(dicoJSON, key, time, timeUnit, keepOnLogout);
@@ -159,14 +159,14 @@ namespace PeldeLix.Module.Cache {
         {
             JSONObject dicoJSON = new JSONObject();
 
-            foreach (var value in dictionary.Keys)
+            foreach (var keyStr in dictionary.Keys)
             {
                 JSONArray list = new JSONArray();
-                foreach (var obj in dictionary[value])
+                foreach (var obj in dictionary[keyStr])
                 {
                     list.Add(obj.ToJSON());
                 }
-                dicoJSON.Add(value, list);
+                dicoJSON.Add(keyStr, list);
             }
             
             CacheJSONObject(dicoJSON, key, time, timeUnit, keepOnLogout);
@@ -383,10 +383,10 @@ namespace PeldeLix.Module.Cache {
                 
                 if (jsonData != null)
                 {
-                    double timespan = GetTimeStamp();
+                    double now = GetTimeStamp();
                     long timestamp = jsonData["date"].AsLong;
                     long lifetime = jsonData["lifetime"].AsLong;
-                    if (lifetime < 0 || timespan - timestamp < lifetime)
+                    if (lifetime < 0 || now - timestamp < lifetime)
                     {
                         if (!forceReset)
                         {

@@ -49,7 +49,7 @@ namespace PeldeLix.Module.CrossPromotion
 
             // Read before the cross_promotion check, so a missing organization block is not
             // reported as false.
-            JSONObject personal_data = json["organization"].AsObject;
+            JSONObject organizationJson = json["organization"].AsObject;
 
             if (!json.Has("cross_promotion"))
                 return false;
@@ -62,7 +62,7 @@ namespace PeldeLix.Module.CrossPromotion
             JSONObject promo_medias = cross_promo["medias"].AsObject;
             JSONObject promo_links = cross_promo["links"].AsObject;
 
-            this.Organization = new CrossPromotionOrganization(personal_data);
+            this.Organization = new CrossPromotionOrganization(organizationJson);
             this.Links = new CrossPlaterformLinks(promo_links);
 
             // Media exists only when an ads type was given; the parameterless constructor leaves
@@ -93,13 +93,13 @@ namespace PeldeLix.Module.CrossPromotion
         {
             JSONObject json = new JSONObject();
             JSONObject application = new JSONObject();
-            JSONObject personal_data = this.Organization.ToJSON();
+            JSONObject organizationJson = this.Organization.ToJSON();
             JSONObject cross_promo = new JSONObject();
             JSONObject promo_medias = Media.ToJSON();
             JSONObject promo_links = Links.ToJSON();
             cross_promo.Add("medias", promo_medias);
             cross_promo.Add("links", promo_links);
-            application.Add("organization", personal_data);
+            application.Add("organization", organizationJson);
             application.Add("cross_promotion", cross_promo);
 
             json.Add("application", application);

@@ -17,7 +17,7 @@ namespace PeldeLix.Module.Invoke
 		/// Steps run in insertion order; each entry is a factory so an IEnumerator step is produced
 		/// on every pass.
 		/// </summary>
-		List<Func<IEnumerator>> l; // list of method to iterate
+		List<Func<IEnumerator>> steps; // list of method to iterate
         public bool IsRunning {get; private set;}
 		bool stopNow;
 		bool stop;
@@ -29,12 +29,12 @@ namespace PeldeLix.Module.Invoke
 		{
 			// The private constructor starts immediately only when a function is given; Create
 			// passes none, so the caller must call Run or RunRepeat.
-			l = new List<Func<IEnumerator>>();
+			steps = new List<Func<IEnumerator>>();
 			stop = false;
 			stopNow = false;
 
 			if(func != null){
-				l.Add(func);
+				steps.Add(func);
 				
 				//call the Global MonoBevaviour from Unity application to use the Coroutine system.
 				MainThreadExecutor.StartSequence(this,numberOfRepeat,initialDelay,repeateRate);
@@ -56,14 +56,14 @@ namespace PeldeLix.Module.Invoke
 		/// <param name="function">Callback <see cref="Action"/>.</param>
 		public Sequence AddMethod(Action function){
 			// Returning null from a step makes the coroutine wait one frame after the action runs.
-			l.Add( () => {function(); return null;}); // wrap the method in IEnumerator
+			steps.Add( () => {function(); return null;}); // wrap the method in IEnumerator
 			return this;
 		}
 
 		public Sequence AddSequence(Sequence seq){
 			// Copies the other sequence's steps as they are now; steps added to it later are not
 			// picked up.
-			l.AddRange(seq.l);
+			steps.AddRange(seq.steps);
 			return this;
 		}
 		
@@ -75,7 +75,7 @@ namespace PeldeLix.Module.Invoke
 		public Sequence AddMethod(IEnumerator enumerator){
 			// The same enumerator instance is returned on every repeat, so after the first pass it
 			// is already exhausted.
-			l.Add( () => {return enumerator;});
+			steps.Add( () => {return enumerator;});
 			return this;
 		}
 		
@@ -84,7 +84,7 @@ namespace PeldeLix.Module.Invoke
 		/// </summary>
 		/// <param name="time">Time in seconds.</param>
 		public Sequence AddDelay(float time){
-			l.Add( () => {return Delay(time);});
+			steps.Add( () => {return Delay(time);});
 			return this;
 		}
 		
@@ -102,7 +102,7 @@ namespace PeldeLix.Module.Invoke
 		/// Use it only if want to redefine the sequence from scratch.
 		/// </summary>
 		public void Clear(){
-			l.Clear();
+			steps.Clear();
 		}
 		
 		/// <summary>
@@ -176,7 +176,7 @@ namespace PeldeLix.Module.Invoke
 				yield return new UnityEngine.WaitForSeconds(initialDelay);
 			}
 			do{
-				foreach(Func<IEnumerator> f in l){
+				foreach(Func<IEnumerator> f in steps){
 					if(stopNow){
 						break;
 					}

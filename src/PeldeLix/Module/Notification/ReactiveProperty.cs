@@ -15,7 +15,7 @@ namespace PeldeLix.Module.Notification{
 			Action = action;
 		}
 
-		internal bool Sucrible(){
+		internal bool IsAlive(){
 			// Unity's overloaded null check is true for destroyed objects, so a destroyed target
 			// ends the subscription.
 			if(TargetSet && Target == null){
@@ -100,7 +100,7 @@ namespace PeldeLix.Module.Notification{
 			// Iterates backwards so removing dead subscriptions does not skip entries; subscribers
 			// are called newest first.
 			for(int i = actions.Count-1; i >= 0; --i){
-				if(!actions[i].Sucrible()){
+				if(!actions[i].IsAlive()){
 					// Remove(actions[i]) drops the first equal element, which is this one since
 					// each action is stored once.
 					actions.Remove(actions[i]);

@@ -50,8 +50,8 @@ namespace PeldeLix.Module.Patching {
             // launch.
             SaveActualVersion();
 
-            IEnumerable<string> doablePacthesVersion = GetNeededversionsPatch(patches.Keys.ToArray(), savedVersion);
-            foreach (string version in doablePacthesVersion) {
+            IEnumerable<string> versionsToApply = GetNeededversionsPatch(patches.Keys.ToArray(), savedVersion);
+            foreach (string version in versionsToApply) {
                 if (patches.ContainsKey(version)) {
                     patches[version]();
                 }
@@ -59,13 +59,13 @@ namespace PeldeLix.Module.Patching {
         }
 
 
-        static IEnumerable<string> GetNeededversionsPatch(string[] registeredVersions, string actualVersion) {
+        static IEnumerable<string> GetNeededversionsPatch(string[] registeredVersions, string savedVersion) {
             List<string> versions = registeredVersions.ToList();
             versions.Sort(CompareVersionString);
             foreach (string v in versions) {
                 // Patches newer than the saved version run in ascending order, including ones
                 // above the current app version.
-                if (CompareVersionString(v, actualVersion) > 0) {
+                if (CompareVersionString(v, savedVersion) > 0) {
                     yield return v;
                 }
             }

@@ -13,12 +13,12 @@ namespace PeldeLix.Module.PatternSpawner {
 
         public SceneField GetFristLawPattern(float value) {
             // Difficulty 0 is also what FirstLaw returns when nothing matches.
-            int difficutly = firstLaw.GetRandomDifficulty(value);
+            int difficulty = firstLaw.GetRandomDifficulty(value);
 
-            foreach (PatternLevelList pll in patterns.Levels) {
+            foreach (PatternLevelList levelList in patterns.Levels) {
                 // The first level list with that difficulty wins.
-                if (pll.Difficulty == difficutly) {
-                    return pll.GetRandomPattern();
+                if (levelList.Difficulty == difficulty) {
+                    return levelList.GetRandomPattern();
                 }
             }
 
@@ -34,11 +34,11 @@ namespace PeldeLix.Module.PatternSpawner {
 
             // The "End" object marks where the next section attaches; it is destroyed so the next
             // section's own marker is found next time.
-            GameObject GO = GameObject.FindWithTag("End");
+            GameObject endMarker = GameObject.FindWithTag("End");
             Vector3 pos = Vector3.zero;
-            if (GO != null) {
-                pos = GO.transform.position;
-                Destroy(GO);
+            if (endMarker != null) {
+                pos = endMarker.transform.position;
+                Destroy(endMarker);
             } else {
                 // Without a marker the section loads at the origin.
                 Debug.LogWarning("No GameObject With End was founded.");

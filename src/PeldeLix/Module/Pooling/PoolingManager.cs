@@ -69,11 +69,11 @@ namespace PeldeLix.Module.Pooling
             Type type = typeof(T);
             // The first prefab whose type is T or derives from T is used, so list order decides
             // which prefab wins for a base type.
-            foreach (PoolObject PoolObject in prefabs)
+            foreach (PoolObject prefab in prefabs)
             {
-                if (type.IsAssignableFrom(PoolObject.GetType()))
+                if (type.IsAssignableFrom(prefab.GetType()))
                 {
-                    return Spawn(PoolObject as T, position, rotation, parent);
+                    return Spawn(prefab as T, position, rotation, parent);
                 }
             }
 

@@ -71,11 +71,11 @@ namespace PeldeLix.Module.Rank
 			dict.Remove (GetCacheKeyForGame (type, gameId));
 			dict.Add (GetCacheKeyForGame (type, gameId), list);
 
-			List<PeldeLixRank> toReturn = new List<PeldeLixRank> ();
+			List<PeldeLixRank> toSave = new List<PeldeLixRank> ();
 			for (int i = 0; i < 30 && i < list.Count; i++)
-				toReturn.Add (list [i]);
+				toSave.Add (list [i]);
 			
-			DataCache.CacheList (toReturn.ConvertAll<JSONBasedClass> (
+			DataCache.CacheList (toSave.ConvertAll<JSONBasedClass> (
 				(PeldeLixRank o) => o
 			), GetCacheKeyForGame (type, gameId), CacheDuration, CacheTimeUnit, false);
 		}

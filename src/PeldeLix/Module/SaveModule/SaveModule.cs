@@ -8,13 +8,13 @@ namespace PeldeLix.Module.SaveModule
     /// </summary>
     public abstract class SaveModule : JSONBasedClass
     {
-        private long Delay;
+        private long Lifetime;
         private TIME_UNIT TimeUnit;
         private bool KeepOnLogout;
 
-        protected SaveModule(long delay, TIME_UNIT timeUnit, bool keepOnLogout) : base()
+        protected SaveModule(long lifetime, TIME_UNIT timeUnit, bool keepOnLogout) : base()
         {
-            Delay = delay;
+            Lifetime = lifetime;
             TimeUnit = timeUnit;
             KeepOnLogout = keepOnLogout;
 
@@ -49,7 +49,7 @@ namespace PeldeLix.Module.SaveModule
 
         public void Cache(string key)
         {
-            DataCache.CacheJSONObject(ToJSON(), key, Delay, TimeUnit, KeepOnLogout);
+            DataCache.CacheJSONObject(ToJSON(), key, Lifetime, TimeUnit, KeepOnLogout);
         }
 
         public abstract void Init(JSONObject json);
