@@ -32,13 +32,11 @@ namespace PeldeLix.Module.CrossPromotion
         /// </summary>
         public JSONObject ToJSON()
         {
-            JSONObject res = new JSONObject()
+            return new JSONObject()
             {
                 {"name", Name },
                 {"slug", Slug }
             };
-
-            return res;
         }
 
         public string GetPageIndex(string pageIndexKey)

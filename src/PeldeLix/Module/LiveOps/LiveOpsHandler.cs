@@ -217,8 +217,7 @@ namespace PeldeLix.Module.LiveOps
                 return null;
             }
 
-            JSONObject result = json.AsObject;
-            return result;
+            return json.AsObject;
         }
     }
 }

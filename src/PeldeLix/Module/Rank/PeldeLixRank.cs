@@ -14,9 +14,7 @@ namespace PeldeLix.Module.Rank {
 		/// The score is stored as a fixed-point integer: 12345 with 3 digits gives 12.345.
 		/// </summary>
 		public double ScoreDouble(int nbDigits = 3) {
-			double toReturn = score;
-			toReturn /= Math.Pow (10, nbDigits);
-			return toReturn;
+			return score / Math.Pow (10, nbDigits);
 		}
 
 		public PeldeLixRank () {}

@@ -27,7 +27,7 @@ namespace PeldeLix.Module.Rank
 			if (!IsSuccess)
 				return;
 
-			JSONObject json = this.Data.AsObject;
+			JSONObject json = this.Data;
 
 			if (json["my_rank"].AsObject != null)
 				MyRank = new PeldeLixRank(json["my_rank"].AsObject);

@@ -167,8 +167,7 @@ namespace PeldeLix.Module.Rank
 			double timeStamp = DataCache.GetTimeStamp ();
 			request.Add ("timestamp", timeStamp);
 
-			string encrypted = Encryption.Encrypt (score, timeStamp);
-			request.Add ("scoreKey", encrypted);
+			request.Add ("scoreKey", Encryption.Encrypt (score, timeStamp));
 
 			if (gameID >= 0)
 				request.Add ("gameID", gameID);

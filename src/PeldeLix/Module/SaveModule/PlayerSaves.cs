@@ -125,8 +125,7 @@ namespace PeldeLix.Module.SaveModule
 			// response is passed on.
 			return Request.Post(pullRoute).Then(response =>
 			{
-				JSONObject userData = response.Data;
-				Init(userData);
+				Init(response.Data);
 
 				return response;
 			});

@@ -21,13 +21,12 @@ namespace PeldeLix.Module.ShopOnline {
 				return;
 
 			this.id = json ["product_id"].AsString;
-			JSONObject t = null;
 			// Only the entry named "<product_id>_android" is read, e.g. "sword_android" for
 			// product "sword".
-			t = json [id + "_android"].AsObject;
-			if(t == null)
+			JSONObject androidEntry = json [id + "_android"].AsObject;
+			if(androidEntry == null)
 				throw new Exception ("Please check if you have a ios or android field in your asset JSON.");
-			this.url = t ["assetbundle"].AsString;
+			this.url = androidEntry ["assetbundle"].AsString;
 		}
 
 		public JSONObject ToJSON() {

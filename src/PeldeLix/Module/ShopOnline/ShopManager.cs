@@ -52,7 +52,7 @@ namespace PeldeLix.Module.ShopOnline {
 		/// needs to know when the shop manager is ready before loading the shop.
 		/// </summary>
 		public static void Init() {
-			ShopManager<T> s = Instance;
+			_ = Instance;
 		}
 
 		private IEnumerator TestActualVersion() {
